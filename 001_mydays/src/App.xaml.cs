@@ -22,12 +22,8 @@ using Microsoft.Phone.Scheduler;
 using mydays.Resources;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using System.Windows.Controls.Primitives;
 
 using Microsoft.Live;
-using Microsoft.Phone.Info;
-using mydays.ReferenceData;
-using Microsoft.Phone.Reactive;
 
 namespace mydays
 {

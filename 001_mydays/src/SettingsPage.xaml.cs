@@ -6,8 +6,6 @@ using System.IO.IsolatedStorage;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Serialization;

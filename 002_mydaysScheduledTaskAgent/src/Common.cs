@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 using System.Globalization;
 using System.Collections.Generic;
 using mydaysScheduledTaskAgent.Resources;
-using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 
 namespace mydaysScheduledTaskAgent
