@@ -173,7 +173,7 @@ namespace PhoneHost
 
         /// <summary>
         /// A drawn canvas as lines of text by position: today's cell in brackets, an underlined day
-        /// with "_", a day of another month in parentheses.
+        /// with "_", a day of another month in parentheses, an image by its address.
         /// </summary>
         private static IEnumerable<string> Picture(UIElement element)
         {
@@ -192,6 +192,11 @@ namespace PhoneHost
             left += Canvas.GetLeft(element);
             var canvas = element as Canvas;
             marked = marked || (canvas != null && canvas.Background != null && element.VisualChildren.Count() == 1);
+            var image = element as Image;
+            if (image != null && image.Source is BitmapImage)
+            {
+                cells.Add(Tuple.Create(top, left, "image " + ((BitmapImage)image.Source).UriSource));
+            }
             var text = element as TextBlock;
             if (text != null && !string.IsNullOrEmpty(text.Text))
             {
