@@ -60,6 +60,13 @@ namespace PhoneHost
             Device.Log = output.WriteLine;
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
 
+            // A new phone: no scheduled actions, and the start tile as the app is installed.
+            foreach (ScheduledAction action in ScheduledActionService.GetActions())
+            {
+                ScheduledActionService.Remove(action.Name);
+            }
+            ShellTile.ActiveTiles.First().Update(new StandardTileData { Title = "my days", BackgroundImage = new Uri("/Background.png", UriKind.Relative), BackTitle = "", BackContent = "", BackBackgroundImage = new Uri("", UriKind.Relative) });
+
             XElement manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "WMAppManifest.xml")).Root;
             appAssembly = (string)manifest.Attribute("EntryPointAssembly");
             appType = (string)manifest.Attribute("EntryPointType");
