@@ -12,21 +12,13 @@ namespace Microsoft.Phone.Scheduler
     public enum RecurrenceInterval
     {
         None,
-        Daily,
-        Weekly,
-        Monthly,
-        EndOfMonth,
-        Yearly
+        Weekly
     }
 
     public abstract class ScheduledAction
     {
         internal ScheduledAction(string name)
         {
-            if (name == null)
-            {
-                throw new ArgumentNullException("name");
-            }
             Name = name;
         }
 
@@ -89,50 +81,34 @@ namespace Microsoft.Phone.Scheduler
         /// <summary>The action with that name, or null.</summary>
         public static ScheduledAction Find(string name)
         {
-            lock (actions)
-            {
-                return actions.FirstOrDefault(a => a.Name == name);
-            }
+            return actions.FirstOrDefault(a => a.Name == name);
         }
 
         public static void Add(ScheduledAction action)
         {
-            if (action == null)
+            if (actions.Any(a => a.Name == action.Name))
             {
-                throw new ArgumentNullException("action");
+                throw new InvalidOperationException("BNS Error: An action named " + action.Name + " already exists.");
             }
-            lock (actions)
-            {
-                if (actions.Any(a => a.Name == action.Name))
-                {
-                    throw new InvalidOperationException("BNS Error: An action named " + action.Name + " already exists.");
-                }
-                actions.Add(action);
-                action.IsScheduled = true;
-            }
+            actions.Add(action);
+            action.IsScheduled = true;
         }
 
         public static void Remove(string name)
         {
-            lock (actions)
+            ScheduledAction action = actions.FirstOrDefault(a => a.Name == name);
+            if (action == null)
             {
-                ScheduledAction action = actions.FirstOrDefault(a => a.Name == name);
-                if (action == null)
-                {
-                    throw new InvalidOperationException("BNS Error: No action named " + name + " exists.");
-                }
-                actions.Remove(action);
-                action.IsScheduled = false;
+                throw new InvalidOperationException("BNS Error: No action named " + name + " exists.");
             }
+            actions.Remove(action);
+            action.IsScheduled = false;
         }
 
         /// <summary>Host: the scheduled actions, in the order they were added.</summary>
         public static IEnumerable<ScheduledAction> GetActions()
         {
-            lock (actions)
-            {
-                return actions.ToArray();
-            }
+            return actions.ToArray();
         }
     }
 

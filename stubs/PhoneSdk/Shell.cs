@@ -23,7 +23,6 @@ namespace Microsoft.Phone.Shell
 
         public Uri BackgroundImage { get; set; }
 
-        public int? Count { get; set; }
 
         public string BackTitle { get; set; }
 
@@ -61,24 +60,16 @@ namespace Microsoft.Phone.Shell
 
         /// <summary>
         /// Merges the data into the tile as the phone does: parts left null stay as they are, and
-        /// an empty string, an empty Uri or a count of 0 clears that part.
+        /// an empty string or an empty Uri clears that part.
         /// </summary>
         public void Update(ShellTileData data)
         {
-            StandardTileData given = data as StandardTileData;
-            if (given == null)
-            {
-                throw new ArgumentException("Only StandardTileData is supported.", "data");
-            }
+            StandardTileData given = (StandardTileData)data;
             Data.Title = Merge(Data.Title, given.Title);
             Data.BackgroundImage = Merge(Data.BackgroundImage, given.BackgroundImage);
             Data.BackTitle = Merge(Data.BackTitle, given.BackTitle);
             Data.BackContent = Merge(Data.BackContent, given.BackContent);
             Data.BackBackgroundImage = Merge(Data.BackBackgroundImage, given.BackBackgroundImage);
-            if (given.Count.HasValue)
-            {
-                Data.Count = given.Count.Value == 0 ? (int?)null : given.Count;
-            }
         }
 
         private static string Merge(string kept, string given)
@@ -204,10 +195,6 @@ namespace Microsoft.Phone.Shell
         /// </summary>
         public static string[] SaveState(IDictionary<string, object> state)
         {
-            if (state == null)
-            {
-                throw new ArgumentNullException("state");
-            }
             List<string> saved = new List<string>();
             foreach (KeyValuePair<string, object> pair in state)
             {
@@ -243,19 +230,7 @@ namespace Microsoft.Phone.Shell
         /// </summary>
         public static IDictionary<string, object> RestoreState(string[] saved, Func<AssemblyName, Assembly> assemblyResolver)
         {
-            if (saved == null)
-            {
-                throw new ArgumentNullException("saved");
-            }
-            if (saved.Length % 3 != 0)
-            {
-                throw new ArgumentException("Saved state must hold three strings per entry.", "saved");
-            }
-            Func<AssemblyName, Assembly> resolve = name =>
-            {
-                Assembly found = assemblyResolver == null ? null : assemblyResolver(name);
-                return found ?? Assembly.Load(name);
-            };
+            Func<AssemblyName, Assembly> resolve = name => assemblyResolver(name) ?? Assembly.Load(name);
 
             Dictionary<string, object> state = new Dictionary<string, object>();
             for (int i = 0; i < saved.Length; i += 3)

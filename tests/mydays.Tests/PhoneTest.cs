@@ -1,6 +1,7 @@
 using System;
 using System.IO;
-using System.Text.RegularExpressions;
+using System.Linq;
+using System.Xml.Linq;
 using PhoneHost;
 using Xunit;
 
@@ -57,8 +58,7 @@ namespace mydays.Tests
 
         protected string Setting(string key)
         {
-            var match = Regex.Match(StoreFile("__ApplicationSettings"), "key=\"" + key + "\" type=\"string\">([^<]*)<");
-            return match.Groups[1].Value;
+            return XElement.Parse(StoreFile("__ApplicationSettings")).Elements().First(e => (string)e.Attribute("key") == key).Value;
         }
 
         public void Dispose()
