@@ -8,21 +8,12 @@ namespace mydaysScheduledTaskAgent
     /// </summary>
     public class ClassHoliday
     {
-        public ClassHoliday()
-        {
-        }
-
         /// <summary>
         /// Returns the Japanese name of the national holiday on the given date, or "" when the
-        /// date is not a holiday (or not a valid date).
+        /// date is not a holiday.
         /// </summary>
         public string strAnyHoliday(int year, int month, int day)
         {
-            if (year < 2 || year > 9998 || month < 1 || month > 12 || day < 1 || day > DateTime.DaysInMonth(year, month))
-            {
-                return "";
-            }
-
             DateTime date = new DateTime(year, month, day);
             string name = BaseHoliday(date);
             if (name != "")

@@ -15,16 +15,19 @@ namespace mydays.Tests
     {
         private static readonly DateTime first = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
         private readonly DateTimeFormatInfo savedFormat;
+        private readonly CultureInfo savedCulture;
 
         public CalendarTests()
         {
             Application.Current = new Application();
             savedFormat = Common.dataformat;
+            savedCulture = Common.culture;
         }
 
         public void Dispose()
         {
             Common.dataformat = savedFormat;
+            Common.culture = savedCulture;
             Application.Current = null;
         }
 
@@ -96,6 +99,31 @@ namespace mydays.Tests
             Assert.Single(marked);
             Assert.Equal(DateTime.Today.Day.ToString(), marked[0].Item3.Text);
             Assert.False(Grey(marked[0].Item3));
+        }
+
+        [Fact]
+        public void UnderJapaneseHolidaysAndSundaysAreOrangeAndSaturdaysTeal()
+        {
+            Common.culture = new CultureInfo("ja-JP");
+            Common.dataformat = Common.culture.DateTimeFormat;
+            var holiday = new ClassHoliday();
+            foreach (var cell in Cells().Where(c => !Grey(c.Item3) && c.Item4.Background == null))
+            {
+                DateTime day = first.AddDays(int.Parse(cell.Item3.Text) - 1);
+                string colour = ((SolidColorBrush)cell.Item3.Foreground).Color.ToString();
+                if (holiday.strAnyHoliday(day.Year, day.Month, day.Day) != "" || day.DayOfWeek == DayOfWeek.Sunday)
+                {
+                    Assert.Equal(Colors.Orange.ToString(), colour);
+                }
+                else if (day.DayOfWeek == DayOfWeek.Saturday)
+                {
+                    Assert.Equal("#FF00ABA9", colour);
+                }
+                else
+                {
+                    Assert.Equal(Colors.White.ToString(), colour);
+                }
+            }
         }
     }
 }
