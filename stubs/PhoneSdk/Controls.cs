@@ -133,7 +133,6 @@ namespace System.Windows.Controls
 
     public class HyperlinkButton : ButtonBase
     {
-        public Uri NavigateUri { get; set; }
     }
 
     public class ProgressBar : Control
@@ -349,8 +348,6 @@ namespace System.Windows.Controls
                 }
             }
         }
-
-        public TextWrapping TextWrapping { get; set; }
     }
 
     public class Image : FrameworkElement

@@ -109,11 +109,6 @@ namespace System.Windows
             }
         }
 
-        public void ClearValue(DependencyProperty dp)
-        {
-            values.Remove(dp);
-        }
-
         /// <summary>The attached values set on this object, for the host's walk.</summary>
         internal IEnumerable<object> AttachedValues
         {
@@ -356,19 +351,6 @@ namespace System.Windows
             }
         }
 
-        public double ActualWidth
-        {
-            get
-            {
-                if (!double.IsNaN(Width))
-                {
-                    return Width;
-                }
-                var parent = RouteParent as FrameworkElement;
-                return parent != null ? parent.ActualWidth : 480;
-            }
-        }
-
         public object DataContext
         {
             get
@@ -443,11 +425,6 @@ namespace System.Windows
                 }
             }
             return null;
-        }
-
-        public void SetBinding(DependencyProperty dp, Binding binding)
-        {
-            SetBinding(dp.Name, binding);
         }
 
         internal void SetBinding(string property, Binding binding)
@@ -579,7 +556,7 @@ namespace System.Windows
         }
     }
 
-    public class ResourceDictionary : IEnumerable
+    public class ResourceDictionary
     {
         private readonly Dictionary<object, object> items = new Dictionary<object, object>();
 
@@ -611,11 +588,6 @@ namespace System.Windows
         {
             return items.ContainsKey(key);
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
     }
 
     /// <summary>Markup kept to be made anew for each use.</summary>
@@ -627,11 +599,6 @@ namespace System.Windows
         internal UIElement LoadContent(FrameworkElement owner)
         {
             return (UIElement)XamlReader.Create(Markup, Context, owner);
-        }
-
-        public DependencyObject LoadContent()
-        {
-            return LoadContent(null);
         }
     }
 
@@ -719,16 +686,9 @@ namespace System.Windows.Markup
 {
     public class XmlLanguage
     {
-        private XmlLanguage(string ietfLanguageTag)
-        {
-            IetfLanguageTag = ietfLanguageTag;
-        }
-
-        public string IetfLanguageTag { get; private set; }
-
         public static XmlLanguage GetLanguage(string ietfLanguageTag)
         {
-            return new XmlLanguage(ietfLanguageTag);
+            return new XmlLanguage();
         }
     }
 }

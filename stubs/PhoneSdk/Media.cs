@@ -77,10 +77,6 @@ namespace System.Windows.Media
 
     public class SolidColorBrush : Brush
     {
-        public SolidColorBrush()
-        {
-        }
-
         public SolidColorBrush(Color color)
         {
             Color = color;
@@ -127,7 +123,6 @@ namespace System.Windows.Media
     public class PlaneProjection : Projection
     {
         public double RotationX { get; set; }
-        public double RotationY { get; set; }
         public double GlobalOffsetZ { get; set; }
     }
 

@@ -62,11 +62,6 @@ namespace System.Windows.Navigation
             this.frame = frame;
         }
 
-        public bool CanGoBack
-        {
-            get { return frame.CanGoBack; }
-        }
-
         public bool Navigate(Uri source)
         {
             return frame.Navigate(source);
@@ -360,12 +355,6 @@ namespace Microsoft.Phone.Controls
         public event RoutedEventHandler Opened;
         public event RoutedEventHandler Closed;
 
-        /// <summary>The element that the menu belongs to.</summary>
-        public DependencyObject Owner
-        {
-            get { return InheritanceParent; }
-        }
-
         public bool IsOpen
         {
             get { return isOpen; }
@@ -474,8 +463,6 @@ namespace Microsoft.Phone.Controls
 
         public event EventHandler<RoutedEventArgs> Checked;
         public event EventHandler<RoutedEventArgs> Unchecked;
-
-        public object Header { get; set; }
 
         public bool? IsChecked
         {
