@@ -341,9 +341,9 @@ namespace System.Windows.Markup
         /// <summary>Markup text, or the value of a markup extension in braces.</summary>
         private static object Evaluate(string text, XElement markup, Context context, FrameworkElement owner)
         {
-            if (!text.StartsWith("{") || text.StartsWith("{}"))
+            if (!text.StartsWith("{"))
             {
-                return text.StartsWith("{}") ? text.Substring(2) : text;
+                return text;
             }
             string inner = text.Substring(1, text.Length - 2).Trim();
             int space = inner.IndexOf(' ');
