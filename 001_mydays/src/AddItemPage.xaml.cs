@@ -180,7 +180,7 @@ namespace mydays
             if (data.Key == "new")
             {
                 isNewData = true;
-                data.Key = System.DateTime.Now.ToString("yyyyMMddhhmmss");
+                data.Key = System.DateTime.Now.ToString("yyyyMMddHHmmss");
                 data.MakeDate = System.DateTime.Now.ToString("yyyy/MM/dd");
                 data.TileOrder = App.totleItemList.Count;
             }
@@ -190,7 +190,7 @@ namespace mydays
             data.Content = this.ContentTextBox.Text;
             var c = this.CategoryListPicker.SelectedItem as Category;
             data.Category = c.Code;
-            data.UpdateDate = System.DateTime.Now.ToString("yyyy/MM/dd hh:mm:ss");
+            data.UpdateDate = System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
 
             // Builds a fresh hub tile from the updated data. It replaces the tile at TileOrder for
             // an existing item, which relies on TileOrder matching the list index.

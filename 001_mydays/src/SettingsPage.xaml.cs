@@ -1112,8 +1112,8 @@ namespace mydays
                     try
                     {
                         checkDateTime = DateTime.Parse(checkItem.UpdateDate);
-                        // UpdateDate keeps its time of day, in the format "yyyy/MM/dd hh:mm:ss".
-                        checkItem.UpdateDate = checkDateTime.ToString("yyyy/MM/dd hh:mm:ss");
+                        // UpdateDate keeps its time of day, in the format "yyyy/MM/dd HH:mm:ss".
+                        checkItem.UpdateDate = checkDateTime.ToString("yyyy/MM/dd HH:mm:ss");
                     }
                     catch
                     {

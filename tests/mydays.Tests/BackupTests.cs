@@ -102,7 +102,7 @@ namespace mydays.Tests
             Run("launch", "appbar Settings", "pivot 1", "tap signInButton", "tap restoreButton");
             string data = StoreFile("Data.xml");
             Assert.Contains("<DoneDate>2001/01/02</DoneDate>", data);
-            Assert.Contains("<UpdateDate>2001/05/01 03:04:05</UpdateDate>", data);
+            Assert.Contains("<UpdateDate>2001/05/01 15:04:05</UpdateDate>", data);
             Assert.Contains("<TileOrder>0</TileOrder>", data);
             Assert.DoesNotContain("<TileOrder>7</TileOrder>", data);
         }
