@@ -508,6 +508,10 @@ namespace System.Windows
             {
                 Loaded(this, new RoutedEventArgs { OriginalSource = this });
             }
+            foreach (FrameworkElement child in VisualChildren.OfType<FrameworkElement>().ToList())
+            {
+                child.RaiseLoaded();
+            }
         }
     }
 

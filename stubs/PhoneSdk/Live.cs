@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using PhoneStub;
 
@@ -219,14 +220,16 @@ namespace Microsoft.Live.Controls
         Skydrive
     }
 
-    /// <summary>Tapped, it signs in; tapped again, it signs out.</summary>
+    /// <summary>Loaded, it reports that there is no session; tapped, it signs in; tapped again, it signs out.</summary>
     public class SignInButton : Button
     {
         private LiveConnectSession session;
+        private bool reported;
 
         public SignInButton()
         {
             Content = "Sign in";
+            Loaded += SignInButton_Loaded;
         }
 
         public string ClientId { get; set; }
@@ -235,11 +238,25 @@ namespace Microsoft.Live.Controls
 
         public event EventHandler<LiveConnectSessionChangedEventArgs> SessionChanged;
 
+        private void SignInButton_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!reported)
+            {
+                reported = true;
+                ReportSession();
+            }
+        }
+
         protected override void OnClick()
         {
             base.OnClick();
             session = session == null ? new LiveConnectSession() : null;
             Content = session == null ? "Sign in" : "Sign out";
+            ReportSession();
+        }
+
+        private void ReportSession()
+        {
             if (SessionChanged != null)
             {
                 SessionChanged(this, new LiveConnectSessionChangedEventArgs(session == null ? LiveConnectSessionStatus.Unknown : LiveConnectSessionStatus.Connected, session));

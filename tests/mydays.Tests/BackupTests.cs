@@ -24,8 +24,8 @@ namespace mydays.Tests
             Assert.DoesNotContain("(disabled)", screen);
 
             screen = Run("tap signInButton", "screen");
-            Assert.Contains("button backUpButton:  (disabled)", screen);
-            Assert.Contains("button restoreButton:  (disabled)", screen);
+            Assert.Contains("button backUpButton: Back up (disabled)", screen);
+            Assert.Contains("button restoreButton: Restore (disabled)", screen);
         }
 
         [Fact]
