@@ -371,7 +371,6 @@ namespace mydays
             catch
             {
                 MessageBox.Show(AppResources.SaveOrderedItemsErr, "", MessageBoxButton.OK);
-                totleItemList.Clear();
                 return;
             }
         }

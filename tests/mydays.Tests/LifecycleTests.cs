@@ -33,6 +33,22 @@ namespace mydays.Tests
         }
 
         [Fact]
+        public void AFailedSaveKeepsTheEventsForTheNextSave()
+        {
+            Store("Data.xml", SeedData);
+            Run("launch");
+            string data = Path.Combine(DataFolder, "store", "Data.xml");
+            File.Delete(data);
+            Directory.CreateDirectory(data);
+            string screen = Run("tombstone", "screen");
+            Assert.Contains("tile k4: ", screen);
+
+            Directory.Delete(data);
+            Run("close");
+            Assert.Contains("<Key>k4</Key>", StoreFile("Data.xml"));
+        }
+
+        [Fact]
         public void AfterTombstoningTheSettingsTheEventsAndAnOpenEditPageComeBack()
         {
             Store("Data.xml", SeedData);
