@@ -358,6 +358,9 @@ namespace mydays
                     {
                         if ((Y2 % 400 == 0) || (Y2 % 100 != 0 && Y2 % 4 == 0)) D1_D2++;
                     }
+                    // A start day past the end of the month before M2 counts from that month's last
+                    // day: 31 January to 1 March is one month and one day.
+                    D1_D2 = Math.Max(D1_D2, D2);
                     Y1_Y2 = Math.Abs(Y1_Y2 + 1);
                 }
                 else if (D1_D2 > 0 && M1_M2 < 0)
@@ -368,6 +371,7 @@ namespace mydays
                     {
                         if ((Y2 % 400 == 0) || (Y2 % 100 != 0 && Y2 % 4 == 0)) D1_D2++;
                     }
+                    D1_D2 = Math.Max(D1_D2, D2);
 
                     M1_M2 = Math.Abs(M1_M2) - 1;
                     Y1_Y2 = Math.Abs(Y1_Y2);
@@ -401,6 +405,7 @@ namespace mydays
                     {
                         if ((Y2 % 400 == 0) || (Y2 % 100 != 0 && Y2 % 4 == 0)) D1_D2++;
                     }
+                    D1_D2 = Math.Max(D1_D2, D2);
                     M1_M2 = Math.Abs(M1_M2) - 1;
                     Y1_Y2 = Math.Abs(Y1_Y2);
                 }
