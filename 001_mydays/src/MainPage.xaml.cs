@@ -216,6 +216,7 @@ namespace mydays
             if (dragTile != "")
             {
                 RevertDragAnimation();
+                HubTileEffect.SetIsTiltEnabled(ContentGrid, true);
             }
             ItemData currentPinItem = null;
             ItemData previousPinItem = null;
@@ -346,6 +347,7 @@ namespace mydays
             if (dragTile != "")
             {
                 RevertDragAnimation();
+                HubTileEffect.SetIsTiltEnabled(ContentGrid, true);
             }
             if (MessageBox.Show(AppResources.DeleteQuesStr, "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
@@ -749,6 +751,8 @@ namespace mydays
                     App.totleHubTileList[i].Style = (Style)Resources["HubTileStyleYMWD"];
                 }
 
+                // Removed first, so a tile kept through several rebuilds runs the handler once a tap.
+                App.totleHubTileList[i].Tap -= new EventHandler<GestureEventArgs>(HubTile_Tap);
                 App.totleHubTileList[i].Tap += new EventHandler<GestureEventArgs>(HubTile_Tap);
                 // Drag handlers are added again only for the tile just created or changed, or for
                 // every tile after tombstoning, then the markers are cleared so this happens once.
@@ -979,7 +983,8 @@ namespace mydays
                 }
             }
             categoryListBox.ItemsSource = _dateList;
-            // This handler is added on every refresh, so taps may run it more than once.
+            // Removed before it is added, so after any number of refreshes a tap runs it once.
+            categoryListBox.Tap -= new EventHandler<GestureEventArgs>(categoryListBox_Tap);
             categoryListBox.Tap += new EventHandler<GestureEventArgs>(categoryListBox_Tap);
         }
 
