@@ -73,6 +73,10 @@ namespace mydays
         //ページ読み込み時
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
+            // Runs once a page: Loaded comes again on a return from another app, and running this
+            // again would reset the values kept for the back key and attach the handlers twice.
+            Loaded -= PhoneApplicationPage_Loaded;
+
             //PC復元ステータスを0に戻す
             App.IsRestored = false;
 

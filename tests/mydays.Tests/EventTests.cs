@@ -113,7 +113,8 @@ namespace mydays.Tests
 
             screen = Run("pivot 3", "screen");
             Assert.Matches(@"row k2: (.|\n)*row k3: ", screen);
-            screen = Run("appbar Settings", "pick SortByListPicker 2", "back", "screen");
+            // Loaded comes again on the return from another app; the change still reaches the list.
+            screen = Run("appbar Settings", "pick SortByListPicker 2", "deactivate", "activate", "back", "screen");
             Assert.Matches(@"row k3: (.|\n)*row k2: ", screen);
         }
     }
