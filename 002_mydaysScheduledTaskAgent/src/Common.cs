@@ -209,8 +209,8 @@ namespace mydaysScheduledTaskAgent
             for (int task = 0; task < agentTotleItemList.Count; task++)
             {
                 string readDate = agentTotleItemList[task].DoneDate;
-                // Only the month is compared, not the year, so a date from a year before is still
-                // marked on the same month.
+                // The month is compared together with its year, so a date from another year is not
+                // marked.
                 String getMOonth = readDate.Substring(5, 2);
                 if (getMOonth.StartsWith("0"))
                 {
@@ -223,7 +223,7 @@ namespace mydaysScheduledTaskAgent
                 {
                     getDay = readDate.Substring(9, 1);
                 }
-                if (nowDate.Month.CompareTo(int.Parse(getMOonth)) == 0)
+                if (nowDate.Month.CompareTo(int.Parse(getMOonth)) == 0 && nowDate.Year.ToString() == readDate.Substring(0, 4))
                 {
                     arrayDayDone[task] = getDay;
                 }
@@ -234,7 +234,7 @@ namespace mydaysScheduledTaskAgent
                     {
                         frontMonth = 12;
                     }
-                    if (frontMonth.CompareTo(int.Parse(getMOonth)) == 0)
+                    if (frontMonth.CompareTo(int.Parse(getMOonth)) == 0 && nowDate.AddMonths(-1).Year.ToString() == readDate.Substring(0, 4))
                     {
                         arrayDayDoneFrontMonth[task] = getDay;
                     }
@@ -245,7 +245,7 @@ namespace mydaysScheduledTaskAgent
                         {
                             nextMonth = 1;
                         }
-                        if (nextMonth.CompareTo(int.Parse(getMOonth)) == 0)
+                        if (nextMonth.CompareTo(int.Parse(getMOonth)) == 0 && nowDate.AddMonths(1).Year.ToString() == readDate.Substring(0, 4))
                         {
                             arrayDayDoneNextMonth[task] = getDay;
                         }
