@@ -33,7 +33,7 @@ namespace mydaysScheduledTaskAgent
         /// Captured once, when the class is first touched; the weekday order, day names and month
         /// title follow the culture at that moment.
         /// </summary>
-        public static DateTimeFormatInfo dataformat = DateTimeFormatInfo.CurrentInfo;
+        public static DateTimeFormatInfo dateFormat = DateTimeFormatInfo.CurrentInfo;
 
         public static CultureInfo culture = CultureInfo.CurrentCulture;
 
@@ -43,7 +43,7 @@ namespace mydaysScheduledTaskAgent
         /// Read from the application resources; the theme accent colour frames the tile and marks
         /// today.
         /// </summary>
-        public static Brush brusAccenthColor = Application.Current.Resources["PhoneAccentBrush"] as Brush;
+        public static Brush brushAccentColor = Application.Current.Resources["PhoneAccentBrush"] as Brush;
         public static Brush colorSa = GetColorFromHexa("#FF00ABA9");
 
 
@@ -51,7 +51,7 @@ namespace mydaysScheduledTaskAgent
         /// Pinned tiles can only load isostore images kept under Shared\ShellContent, so the bitmap
         /// has to be written there.
         /// </summary>
-        public const string CALIMAGE_DICTIONARY = @"\Shared\ShellContent\Tile";
+        public const string CALIMAGE_DIRECTORY = @"\Shared\ShellContent\Tile";
 
         public const string CALIMAGE_NAME = "TileBackground.png";
 
@@ -81,16 +81,16 @@ namespace mydaysScheduledTaskAgent
             int nowYear = DateTime.Today.Year;
             // DayOfWeek counts Sunday as 0, so with a Monday-first culture this is 1 and header i
             // shows day (i + 1) % 7.
-            int firstDayWeek = (int)Common.dataformat.FirstDayOfWeek;
+            int firstDayWeek = (int)Common.dateFormat.FirstDayOfWeek;
             int firstDayIndex = 0;
 
             TextBlock textBlockTitle = new TextBlock { Width = blockWidth, Height = blockHeight, TextAlignment = TextAlignment.Left, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, Foreground = Application.Current.Resources["PhoneForegroundBrush"] as Brush, FontSize = blockFontSize };
             TextBlock textBlockWeek;
             // A pattern beginning with "M" puts the month first, which gives a title like "Mar
             // 2024"; the other form is joined from the resource year and month suffixes.
-            if (Common.dataformat.YearMonthPattern.StartsWith("M"))
+            if (Common.dateFormat.YearMonthPattern.StartsWith("M"))
             {
-                string monthString = Common.dataformat.MonthNames[DateTime.Today.Month - 1];
+                string monthString = Common.dateFormat.MonthNames[DateTime.Today.Month - 1];
                 // Assumes every month name is at least three characters long; a shorter name
                 // throws.
                 string shortMonthString = monthString.Substring(0, 3);
@@ -113,7 +113,7 @@ namespace mydaysScheduledTaskAgent
                 Line lineTop = new Line();
                 Line lineRight = new Line();
                 line.X1 = 0;
-                line.X2 = 173;
+                line.X2 = canvasHeightAndWidth;
                 line.Y1 = 45;
                 line.Y2 = 45;
                 line.Stroke = new SolidColorBrush(Colors.Gray);
@@ -123,28 +123,28 @@ namespace mydaysScheduledTaskAgent
                 lineBottom.X2 = canvasHeightAndWidth;
                 lineBottom.Y1 = canvasHeightAndWidth;
                 lineBottom.Y2 = canvasHeightAndWidth;
-                lineBottom.Stroke = brusAccenthColor;
+                lineBottom.Stroke = brushAccentColor;
                 lineBottom.StrokeThickness = Common.LineWidth;
 
                 lineLeft.X1 = 0;
                 lineLeft.X2 = 0;
                 lineLeft.Y1 = canvasHeightAndWidth;
                 lineLeft.Y2 = 0;
-                lineLeft.Stroke = brusAccenthColor;
+                lineLeft.Stroke = brushAccentColor;
                 lineLeft.StrokeThickness = Common.LineWidth;
 
                 lineTop.X1 = 0;
                 lineTop.X2 = canvasHeightAndWidth;
                 lineTop.Y1 = 0;
                 lineTop.Y2 = 0;
-                lineTop.Stroke = brusAccenthColor;
+                lineTop.Stroke = brushAccentColor;
                 lineTop.StrokeThickness = Common.LineWidth;
 
                 lineRight.X1 = canvasHeightAndWidth;
                 lineRight.X2 = canvasHeightAndWidth;
                 lineRight.Y1 = canvasHeightAndWidth;
                 lineRight.Y2 = 0;
-                lineRight.Stroke = brusAccenthColor;
+                lineRight.Stroke = brushAccentColor;
                 lineRight.StrokeThickness = Common.LineWidth;
 
 
@@ -152,10 +152,10 @@ namespace mydaysScheduledTaskAgent
                 // Header colour priority: today's weekday in the accent colour first, then
                 // Saturday (6), then Sunday (0).
                 firstDayIndex = (i + firstDayWeek) % 7;
-                textBlockWeek.Text = Common.dataformat.ShortestDayNames[firstDayIndex];
+                textBlockWeek.Text = Common.dateFormat.ShortestDayNames[firstDayIndex];
                 if (firstDayIndex == (int)DateTime.Today.DayOfWeek)
                 {
-                    textBlockWeek.Foreground = Common.brusAccenthColor;
+                    textBlockWeek.Foreground = Common.brushAccentColor;
                 }
                 else if (firstDayIndex == 6)
                 {
@@ -186,8 +186,7 @@ namespace mydaysScheduledTaskAgent
 
             DateTime nowDate = new DateTime(nowYear, nowMonth, 1);
             firstDayIndex = (int)nowDate.DayOfWeek;
-            DateTime time = nowDate.AddMonths(1);
-            DateTime nextBeginTime = time;
+            DateTime nextBeginTime = nowDate.AddMonths(1);
             // The day count of the current month, taken as the span to the first of the next
             // month; March gives 31.
             double totalDays = Math.Floor(nextBeginTime.Subtract(nowDate).TotalDays);
@@ -195,7 +194,7 @@ namespace mydaysScheduledTaskAgent
             bool isNowMonth = true;
             int firstMonthIndex = 0;
             int nextMonthIndex = 0;
-            int line1 = 6, line2 = 7, rowMax = 0, dayCount = 0;
+            int rowCount = 6, columnCount = 7, rowMax = 0, dayCount = 0;
             int calendarRow = 0;
             int calendarColumn = 0;
             int monthOffset;
@@ -211,19 +210,19 @@ namespace mydaysScheduledTaskAgent
                 string readDate = agentTotleItemList[task].DoneDate;
                 // The month is compared together with its year, so a date from another year is not
                 // marked.
-                String getMOonth = readDate.Substring(5, 2);
-                if (getMOonth.StartsWith("0"))
+                String getMonth = readDate.Substring(5, 2);
+                if (getMonth.StartsWith("0"))
                 {
                     // The leading zero is removed so the text matches the unpadded day numbers
                     // drawn in the cells, "05" becoming "5".
-                    getMOonth = readDate.Substring(6, 1);
+                    getMonth = readDate.Substring(6, 1);
                 }
                 String getDay = readDate.Substring(8, 2);
                 if (getDay.StartsWith("0"))
                 {
                     getDay = readDate.Substring(9, 1);
                 }
-                if (nowDate.Month.CompareTo(int.Parse(getMOonth)) == 0 && nowDate.Year.ToString() == readDate.Substring(0, 4))
+                if (nowDate.Month.CompareTo(int.Parse(getMonth)) == 0 && nowDate.Year.ToString() == readDate.Substring(0, 4))
                 {
                     arrayDayDone[task] = getDay;
                 }
@@ -234,7 +233,7 @@ namespace mydaysScheduledTaskAgent
                     {
                         frontMonth = 12;
                     }
-                    if (frontMonth.CompareTo(int.Parse(getMOonth)) == 0 && nowDate.AddMonths(-1).Year.ToString() == readDate.Substring(0, 4))
+                    if (frontMonth.CompareTo(int.Parse(getMonth)) == 0 && nowDate.AddMonths(-1).Year.ToString() == readDate.Substring(0, 4))
                     {
                         arrayDayDoneFrontMonth[task] = getDay;
                     }
@@ -245,7 +244,7 @@ namespace mydaysScheduledTaskAgent
                         {
                             nextMonth = 1;
                         }
-                        if (nextMonth.CompareTo(int.Parse(getMOonth)) == 0 && nowDate.AddMonths(1).Year.ToString() == readDate.Substring(0, 4))
+                        if (nextMonth.CompareTo(int.Parse(getMonth)) == 0 && nowDate.AddMonths(1).Year.ToString() == readDate.Substring(0, 4))
                         {
                             arrayDayDoneNextMonth[task] = getDay;
                         }
@@ -269,9 +268,9 @@ namespace mydaysScheduledTaskAgent
 
             Line emptyLine = new Line();
 
-            for (calendarRow = 0; calendarRow < line1; calendarRow++)
+            for (calendarRow = 0; calendarRow < rowCount; calendarRow++)
             {
-                for (calendarColumn = 0; calendarColumn < line2; calendarColumn++)
+                for (calendarColumn = 0; calendarColumn < columnCount; calendarColumn++)
                 {
                     Canvas voidCanvas = new Canvas();
                     TextBlock tbx = new TextBlock { Width = blockWidth - 5, Height = blockHeight - 1, TextAlignment = TextAlignment.Left, HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Center, Foreground = Application.Current.Resources["PhoneForegroundBrush"] as Brush, FontSize = blockFontSize };
@@ -391,7 +390,7 @@ namespace mydaysScheduledTaskAgent
                                 // smaller than the cell so the neighbouring cells stay apart.
                                 voidCanvas.Height = blockHeight - 0.6;
                                 voidCanvas.Width = blockWidth - 3;
-                                voidCanvas.Background = Common.brusAccenthColor;
+                                voidCanvas.Background = Common.brushAccentColor;
                                 tbx.Foreground = new SolidColorBrush(Colors.White);
                             }
 
@@ -437,9 +436,9 @@ namespace mydaysScheduledTaskAgent
             WriteableBitmap wb = new WriteableBitmap(canvas, null);
             using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                if (!appStorage.DirectoryExists(CALIMAGE_DICTIONARY))
-                    appStorage.CreateDirectory(CALIMAGE_DICTIONARY);
-                using (IsolatedStorageFileStream stream = appStorage.OpenFile(CALIMAGE_DICTIONARY + @"\" + CALIMAGE_NAME, FileMode.Create))
+                if (!appStorage.DirectoryExists(CALIMAGE_DIRECTORY))
+                    appStorage.CreateDirectory(CALIMAGE_DIRECTORY);
+                using (IsolatedStorageFileStream stream = appStorage.OpenFile(CALIMAGE_DIRECTORY + @"\" + CALIMAGE_NAME, FileMode.Create))
                 {
                     // The data is JPEG even though the file name ends in .png, and the tile loads
                     // it by that name. Orientation 0 means portrait, at full quality.
@@ -455,7 +454,7 @@ namespace mydaysScheduledTaskAgent
             StandardTileData data = new StandardTileData();
 
 
-            // This path has to stay in step with CALIMAGE_DICTIONARY and CALIMAGE_NAME; the
+            // This path has to stay in step with CALIMAGE_DIRECTORY and CALIMAGE_NAME; the
             // isostore URI uses forward slashes.
             data.BackgroundImage = new Uri("isostore:/Shared/ShellContent/Tile/TileBackground.png", UriKind.Absolute);
 

@@ -20,13 +20,13 @@ namespace mydays.Tests
         public CalendarTests()
         {
             Application.Current = new Application();
-            savedFormat = Common.dataformat;
+            savedFormat = Common.dateFormat;
             savedCulture = Common.culture;
         }
 
         public void Dispose()
         {
-            Common.dataformat = savedFormat;
+            Common.dateFormat = savedFormat;
             Common.culture = savedCulture;
             Application.Current = null;
         }
@@ -48,7 +48,7 @@ namespace mydays.Tests
         {
             var format = (DateTimeFormatInfo)CultureInfo.InvariantCulture.DateTimeFormat.Clone();
             format.FirstDayOfWeek = day;
-            Common.dataformat = format;
+            Common.dateFormat = format;
         }
 
         [Theory]
@@ -56,8 +56,8 @@ namespace mydays.Tests
         [InlineData("fr-FR")]
         public void DayOneStandsInTheColumnOfItsWeekday(string culture)
         {
-            Common.dataformat = new CultureInfo(culture).DateTimeFormat;
-            int column = ((int)first.DayOfWeek - (int)Common.dataformat.FirstDayOfWeek + 7) % 7;
+            Common.dateFormat = new CultureInfo(culture).DateTimeFormat;
+            int column = ((int)first.DayOfWeek - (int)Common.dateFormat.FirstDayOfWeek + 7) % 7;
             var dayOne = Cells().First(c => c.Item3.Text == "1" && !Grey(c.Item3));
             Assert.Equal(0, dayOne.Item1);
             Assert.Equal(column, dayOne.Item2);
@@ -105,7 +105,7 @@ namespace mydays.Tests
         public void UnderJapaneseHolidaysAndSundaysAreOrangeAndSaturdaysTeal()
         {
             Common.culture = new CultureInfo("ja-JP");
-            Common.dataformat = Common.culture.DateTimeFormat;
+            Common.dateFormat = Common.culture.DateTimeFormat;
             var holiday = new ClassHoliday();
             foreach (var cell in Cells().Where(c => !Grey(c.Item3) && c.Item4.Background == null))
             {
