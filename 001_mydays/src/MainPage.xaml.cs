@@ -439,9 +439,9 @@ namespace mydays
         /// <param name="e"></param>
         private void DragStarted(object sender, DragStartedGestureEventArgs e)
         {
-            HubTile dragTile = sender as HubTile;
-            ItemData itemdata = dragTile.DataContext as ItemData;
-            draggingHubTile = dragTile;
+            HubTile tile = sender as HubTile;
+            ItemData itemdata = tile.DataContext as ItemData;
+            draggingHubTile = tile;
             // The start point and scroll offset are recorded for every tile; only the tile chosen
             // for dragging goes on.
             dragViewerStartedPoint = e.GetPosition(totlePivotScrollViewer);
@@ -459,8 +459,8 @@ namespace mydays
             totlePivotScrollViewer.IsEnabled = false;
             // Removing the tile and adding it again puts it last among the children, so it draws
             // above the other tiles while it is moved.
-            ContentGrid.Children.RemoveAt(ContentGrid.Children.IndexOf(dragTile));  //拖动对象置于顶层
-            ContentGrid.Children.Add(dragTile);
+            ContentGrid.Children.RemoveAt(ContentGrid.Children.IndexOf(tile));  //拖动对象置于顶层
+            ContentGrid.Children.Add(tile);
         }
 
         private void DragDelta(object sender, DragDeltaGestureEventArgs e)

@@ -38,7 +38,7 @@ namespace mydays
         /// Built once from the item list as it is when the page is created. Turning the tile switch
         /// on later shows this snapshot, not a fresh render.
         /// </summary>
-        Canvas can = Common.CreateCanvas(AddItemPage.ChangeList(App.totleItemList));
+        Canvas calendarCanvas = Common.CreateCanvas(AddItemPage.ChangeList(App.totleItemList));
 
         //画面遷移時、変更前ソート情報保存用
         string originSortBy;
@@ -60,7 +60,7 @@ namespace mydays
                 // off, the plain accent-coloured background is shown instead. The switch is set
                 // here, before its Checked/Unchecked handlers are attached in Loaded, so this does
                 // not trigger a save or a tile update.
-                CalendarImage.Source = new WriteableBitmap(can, null);
+                CalendarImage.Source = new WriteableBitmap(calendarCanvas, null);
                 ConvertTileToggleSwitch.IsChecked = true;
             }
             else
@@ -149,7 +149,7 @@ namespace mydays
             
             // Uses the canvas captured at construction for the preview. The start tile image
             // itself is regenerated from the current list by TileStore and TileBackground.
-            WriteableBitmap bitmap = new WriteableBitmap(can, null);
+            WriteableBitmap bitmap = new WriteableBitmap(calendarCanvas, null);
             CalendarImage.Source = bitmap;
             //画像更新
             Common.TileStore(AddItemPage.ChangeList(App.totleItemList));
@@ -188,15 +188,15 @@ namespace mydays
                     flag = false;
                     // If several items are visible-pinned, the last one in the list decides the
                     // title, because each match overwrites td.Title.
-                    for (int iii = 0; iii < App.totleItemList.Count; iii++)
+                    for (int i = 0; i < App.totleItemList.Count; i++)
                     {
-                        if (App.totleItemList[iii].PinVisibility == Visibility.Visible)
+                        if (App.totleItemList[i].PinVisibility == Visibility.Visible)
                         {
                             flag = true;
-                            string dd = App.totleItemList[iii].DaysCount;
+                            string dd = App.totleItemList[i].DaysCount;
                             // The date comparison uses dates only, because now is cut to its short
                             // date and parsed back. An event dated today therefore counts as past.
-                            if (DateTime.Parse(App.totleItemList[iii].DoneDate) <= DateTime.Parse(DateTime.Now.ToShortDateString()))
+                            if (DateTime.Parse(App.totleItemList[i].DoneDate) <= DateTime.Parse(DateTime.Now.ToShortDateString()))
                             {
                                 td.Title = mydays.Resources.AppResources.TilePastStr + dd + mydays.Resources.AppResources.DayStr;
                             }
