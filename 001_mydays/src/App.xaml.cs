@@ -687,7 +687,7 @@ namespace mydays
                     PhoneApplicationService.Current.State.Remove(backgroundTaskState);
                 }
                 else 
-                    if ((ScheduledActionService.Find(periodicTaskName) as PeriodicTask) is PeriodicTask)
+                    if (ScheduledActionService.Find(periodicTaskName) is PeriodicTask)
                     {
                         backgroundTask = (ScheduledActionService.Find(periodicTaskName) as PeriodicTask).IsScheduled;
                     }

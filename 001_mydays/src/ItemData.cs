@@ -122,11 +122,9 @@ namespace mydays
                 TimeSpan ts = DateTime.Parse(DoneDate) - DateTime.Parse(DateTime.Now.ToShortDateString());
                 if (StartFrom == "1")
                 {
-                    int i;
                     // Example: an event yesterday gives ts.Days = -1, so the count is "1", or "2"
                     // when StartFrom is "1".
-                    i = Math.Abs(ts.Days) + 1;
-                    daysCount = i.ToString();
+                    daysCount = (Math.Abs(ts.Days) + 1).ToString();
                 }
                 else
                 {

@@ -127,8 +127,7 @@ namespace mydaysScheduledTaskAgent
                 TimeSpan time = DateTime.Parse(DoneDate) - DateTime.Parse(DateTime.Now.ToShortDateString());
                 if (StartFrom == "1")
                 {
-                    int number = Math.Abs(time.Days) + 1;
-                    days = number.ToString();
+                    days = (Math.Abs(time.Days) + 1).ToString();
                 }
                 else
                 {
