@@ -631,7 +631,7 @@ namespace mydays
         {
             if (e.Error == null)
             {
-                string backUpFolderId = ((IDictionary<string, object>)e.Result)["id"].ToString();
+                string backUpFolderId = e.Result["id"].ToString();
                 UploadDataFile(backUpFolderId);
             }
             else
@@ -893,7 +893,7 @@ namespace mydays
         {
             if (e.Error == null)
             {
-                MemoryStream stream = (System.IO.MemoryStream)e.Result;
+                MemoryStream stream = (MemoryStream)e.Result;
                 List<ItemData> list;
 
                 //データチェック
