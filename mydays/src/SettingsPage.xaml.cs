@@ -132,8 +132,8 @@ namespace mydays
         {
             // Composes the 173x173 preview: Background.png drawn over the current accent brush.
             // This is the look of the tile when the info tile is off.
-            Image image = new Image() { Source = bitmapImage, Height = 173, Width = 173 };
-            Canvas canvas = new Canvas() { Height = 173, Width = 173,Background=brushColor};
+            Image image = new Image() { Source = bitmapImage, Height = Common.CALIMAGE_SIZE, Width = Common.CALIMAGE_SIZE };
+            Canvas canvas = new Canvas() { Height = Common.CALIMAGE_SIZE, Width = Common.CALIMAGE_SIZE,Background=brushColor};
             canvas.Children.Add(image);
             WriteableBitmap bitmap = new WriteableBitmap(canvas, null);
             CalendarImage.Source = bitmap;
